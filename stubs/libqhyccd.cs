@@ -106,7 +106,8 @@ namespace ASCOM.TalteVia
                             control.max = numbers[1];
                             control.step = numbers[2];
                         }
-                        control.value = numbers[numbers.Length == 3 ? 0 : numbers.Length - 1];
+                        // A range alone starts the value at its minimum.
+                        control.value = numbers.Length == 3 ? numbers[0] : numbers[numbers.Length - 1];
                     }
                     cam.controls[(StructModel.CONTROL_ID)Enum.Parse(typeof(StructModel.CONTROL_ID), nameValue[0])] = control;
                 }
