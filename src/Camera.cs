@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using Util = ASCOM.Utilities;
 
