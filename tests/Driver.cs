@@ -39,7 +39,7 @@ namespace ASCOM.TalteVia.Tests
 
         /// <summary>
         /// Calls act on the dialog of type T once it is shown. What act throws is kept and
-        /// thrown again by Rethrow, after the dialog is closed.
+        /// thrown again by Setup, after the dialog is closed.
         /// </summary>
         public static void WhenShown<T>(Action<T> act) where T : Form
         {
