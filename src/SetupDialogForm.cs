@@ -105,12 +105,12 @@ namespace ASCOM.TalteVia
         }
 
 
-        private void btnCalibrateFrame_MouseClick(object sender, MouseEventArgs e)
+        private async void btnCalibrateFrame_MouseClick(object sender, MouseEventArgs e)
         {
             if (Common.connectedState == true)
             {
-                // camIsCalibrateFrame stays true for the whole sequence, including the 3 s pause.
-                // A second click during that time does nothing.
+                // camIsCalibrateFrame stays true for the whole sequence, including the 3 s pause,
+                // which does not block the dialog. A second click during that time does nothing.
                 if (Common.camIsCalibrateFrame == false)
                 {
                     Log.LogMessage("SetupDialogForm", "CalibrateFrame start " );
@@ -124,7 +124,7 @@ namespace ASCOM.TalteVia
                     libqhyccd.SetQHYCCDParam(Common.camhandle, StructModel.CONTROL_ID.CONTROL_GAIN, 4);
                     libqhyccd.SetQHYCCDParam(Common.camhandle, StructModel.CONTROL_ID.CONTROL_GAIN, trkBarGain.Value);
 
-                    System.Threading.Thread.Sleep(3000);
+                    await System.Threading.Tasks.Task.Delay(3000).ConfigureAwait(false);
                     Common.camIsCalibrateFrame = false;
                     Log.LogMessage("SetupDialogForm", "CalibrateFrame done" );
 

@@ -63,11 +63,9 @@ namespace ASCOM.TalteVia.Tests
                 calibrate.ClickWithMouse();
                 Assert.Equal(new double[] { 0, 1, 2, 3, 4, 42 }, GainWrites());
 
-                // A click while a calibration runs does nothing.
-                libqhyccd.ParamWrites.Clear();
-                Common.camIsCalibrateFrame = true;
+                // A second click during the 3 s pause does nothing.
                 calibrate.ClickWithMouse();
-                Assert.Empty(GainWrites());
+                Assert.Equal(new double[] { 0, 1, 2, 3, 4, 42 }, GainWrites());
                 form.Find<Button>("cmdCancel").PerformClick();
             });
             camera.Connected = false;
