@@ -453,7 +453,7 @@ namespace ASCOM.TalteVia
                             Common.usbtrafficMin = Convert.ToUInt32(dMin, CultureInfo.InvariantCulture);
                             Common.usbtrafficStep = Convert.ToUInt32(dStep, CultureInfo.InvariantCulture);
                         }
-                        Common.curUsbtraffic = Convert.ToUInt32(libqhyccd.GetQHYCCDParam(Common.camhandle, StructModel.CONTROL_ID.CONTROL_USBTRAFFIC), CultureInfo.InvariantCulture); ;
+                        Common.curUsbtraffic = Convert.ToUInt32(libqhyccd.GetQHYCCDParam(Common.camhandle, StructModel.CONTROL_ID.CONTROL_USBTRAFFIC), CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -494,7 +494,7 @@ namespace ASCOM.TalteVia
                     if (libqhyccd.IsQHYCCDControlAvailable(Common.camhandle, StructModel.CONTROL_ID.CAM_QHY5II_GUIDE_MODE) == libqhyccd.QHYCCDSDK_RETVAL_SUCCESS)
                     {
                         Common.canSetQHY5IIGuidePortOnOff = true;
-                        Common.qhy5iiGuidePortOnOff = Convert.ToUInt32(libqhyccd.GetQHYCCDParam(Common.camhandle, StructModel.CONTROL_ID.CAM_QHY5II_GUIDE_MODE), CultureInfo.InvariantCulture); ;
+                        Common.qhy5iiGuidePortOnOff = Convert.ToUInt32(libqhyccd.GetQHYCCDParam(Common.camhandle, StructModel.CONTROL_ID.CAM_QHY5II_GUIDE_MODE), CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -507,7 +507,7 @@ namespace ASCOM.TalteVia
 
                         // When CAM_16BITS is also available, the value read here is replaced by
                         // 16.
-                        Common.curbits = Convert.ToUInt32(libqhyccd.GetQHYCCDParam(Common.camhandle, StructModel.CONTROL_ID.CONTROL_TRANSFERBIT), CultureInfo.InvariantCulture); ;
+                        Common.curbits = Convert.ToUInt32(libqhyccd.GetQHYCCDParam(Common.camhandle, StructModel.CONTROL_ID.CONTROL_TRANSFERBIT), CultureInfo.InvariantCulture);
 
                         if (libqhyccd.IsQHYCCDControlAvailable(Common.camhandle, StructModel.CONTROL_ID.CAM_16BITS) == libqhyccd.QHYCCDSDK_RETVAL_SUCCESS)
                         {
